@@ -22,6 +22,11 @@ namespace CommonTask
         /// 循环执行任务
         /// </summary>
         void ExcuteTask();
+
+        /// <summary>
+        /// 清除已执行的任务
+        /// </summary>
+        void ClearTask();
  
     }
 }

@@ -29,9 +29,11 @@ namespace CommonTask.ClientTasks
         }
     }
     
-    public class JDFormAlibabaTask : BaseTaskExcutor<TaskDetail>,ITaskManager
+    /// <summary>
+    /// The Alibaba-to-JD copy of JDZTask, run on its own task endpoints.
+    /// </summary>
+    public class JDFormAlibabaTask : JDZTask,ITaskManager
     {
-        protected WebUtils webUtils;
         public JDFormAlibabaTask()
         {
             GetTaskApi = @"http://tasks.example/clientSpider/getSubTask?version=1.2.0.6";
@@ -39,17 +41,6 @@ namespace CommonTask.ClientTasks
             FinishTaskApi = @"http://tasks.example/clientSpider/finishSubTask?version=1.2.0.6";
 
             webUtils = new WebUtils();
-        }
-        public void ExcuteTask()
-        {
-        }
-
-        public void FinishTask(IDictionary<string,string> param)
-        {
-        }
-
-        public void GetTask()
-        {
         }
     }
 }

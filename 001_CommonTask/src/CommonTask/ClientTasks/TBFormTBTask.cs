@@ -249,6 +249,8 @@ namespace CommonTask.ClientTasks
                         if ("isv.pictureServiceClient-service-error:CATEGORY_NOTEXIST".Equals(taskEx.ErrorCode) && canChangeCateId)
                         {
                             task.CategoryId = "";
+                            // The first pass disposed the downloaded image.
+                            picImg = WebUtils.HttpGetImage(pic);
                             continue;
                         }
                         // An image rejected for size or dimensions returns null instead of failing
@@ -409,8 +411,8 @@ namespace CommonTask.ClientTasks
             }
             else
             {
-                // The error code is kept so that Upload can recognise CATEGORY_NOTEXIST.
-                throw new TaskException(response2.ErrCode, response2.Body);
+                // The sub error code is kept so that Upload can recognise CATEGORY_NOTEXIST.
+                throw new TaskException(response2.SubErrCode, response2.Body);
             }
 
             return game;
