@@ -15,6 +15,10 @@ fi
 
 dotnet build UploadVisitor.slnx -c Release -nologo -v q
 
+# The stand-in servers, with the shop's data and the tests' own cases, no queued tasks.
+eval "$(stubs/start.sh stubs/data/shop.json tests/data)"
+trap 'stubs/start.sh stop' EXIT
+
 runner=~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe
 set +e
 xvfb-run -a mono "$runner" tests/bin/Release/net48/Tests.dll -noshadow | tee /tmp/uploadvisitor-tests.log

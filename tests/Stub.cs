@@ -1,0 +1,45 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System.Linq;
+using System.Net;
+using System.Text;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+    /// <summary>
+    /// Queues tasks on the stand-in task servers and reads what reached them; requests go through
+    /// http_proxy, as the executors' do.
+    /// </summary>
+    static class Stub
+    {
+        public static string Get(string url)
+        {
+            using (var client = new WebClient { Encoding = Encoding.UTF8 })
+            {
+                return client.DownloadString(url);
+            }
+        }
+
+        public static void Queue(string host, params object[] tasks)
+        {
+            using (var client = new WebClient { Encoding = Encoding.UTF8 })
+            {
+                client.UploadString(string.Format("http://{0}/clientSpider/addSubTask", host), JsonConvert.SerializeObject(tasks));
+            }
+        }
+
+        public static JObject[] Results(string host, string subId)
+        {
+            return JArray.Parse(Get(string.Format("http://{0}/clientSpider/results", host))).Children<JObject>()
+                .Where(r => (string)r["subId"] == subId).ToArray();
+        }
+
+        public static JObject[] Space(string session)
+        {
+            return JArray.Parse(Get("http://gw.api.taobao.com/router/space?session=" + session)).Children<JObject>().ToArray();
+        }
+    }
+}
