@@ -1,4 +1,4 @@
-namespace Win32
+namespace UploadVisitor.Win32
 {
     class IODeviceOperate
     {

@@ -6,6 +6,7 @@ using System.IO;
 using System.Net;
 using System.Windows.Forms;
 using UploadVisitor.Model;
+using UploadVisitor.UI.sys;
 
 namespace UploadVisitor.UI
 {

@@ -6,9 +6,9 @@ namespace UploadVisitor.UI.sys
     /// <summary>
     /// Plain Button subclass; the constructor adds nothing beyond the base Button.
     /// </summary>
-    class FishButton : Button
+    class ButtonEx : Button
     {
-        public FishButton() : base()
+        public ButtonEx() : base()
         {
 
         }
