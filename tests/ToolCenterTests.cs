@@ -1,0 +1,91 @@
+using Newtonsoft.Json.Linq;
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using UploadVisitor.Enums;
+using UploadVisitor.tools;
+using UploadVisitor.UI;
+using UploadVisitor.UI.dataprocessing;
+using Xunit;
+
+namespace Tests
+{
+    public class ToolCenterTests
+    {
+        static readonly string ToolsPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "tools");
+
+        static void Local(string json)
+        {
+            if (Directory.Exists(ToolsPath))
+            {
+                Directory.Delete(ToolsPath, true);
+            }
+            Directory.CreateDirectory(ToolsPath);
+            if (json != null)
+            {
+                File.WriteAllText(Path.Combine(ToolsPath, "tools.json"), json);
+            }
+        }
+
+        [Fact]
+        public void ToolListIsComparedWithTheLocalVersions()
+        {
+            Local("[{\"type\":1,\"targetVersion\":\"1.2.0.0\"},{\"type\":2,\"targetVersion\":\"1.2.0.0\"}]");
+            var dp = new ToolsDP();
+            dp.toolsInit();
+            Assert.Equal(new[] { 1, 2, 4, 5 }, dp.Dict.Keys.OrderBy(k => k).ToArray());
+            Assert.Equal(ToolsStatusEnum.TOOLS_STATUS_NOTUPDATE, dp.Dict[1].LocalStatus);
+            Assert.Equal(ToolsStatusEnum.TOOLS_STATUS_FORCEUPDATE, dp.Dict[2].LocalStatus);
+            Assert.Null(dp.Dict[4].LocalStatus);
+            Assert.Equal(48, dp.Dict[1].toolIcon.Width);
+        }
+
+        [Fact]
+        public void DownloadedToolTurnsToOpenAndItsVersionIsKept()
+        {
+            Local(null);
+            MainForm form = null;
+            var ui = new Thread(() => { form = new MainForm(); Application.Run(form); });
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.Start();
+            Func<ToolItem> item = () => form?.IsHandleCreated == true
+                ? (ToolItem)form.Invoke(new Func<ToolItem>(() => form.Controls[0].Controls.OfType<ToolItem>().FirstOrDefault(t => t.ToolType == 1))) : null;
+            Assert.True(Wait(() => item() != null));
+            var tool = item();
+            Assert.Equal(ToolItem.ToolState.DownLoad, tool.DownLoaded);
+            var button = (Button)typeof(ToolItem).GetField("btn_download", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(tool);
+            form.Invoke(new Action(button.PerformClick));
+            string json = Path.Combine(ToolsPath, "tools.json");
+            Assert.True(Wait(() => File.Exists(json)));
+            Assert.Equal(ToolItem.ToolState.Open, tool.DownLoaded);
+            Assert.True(File.Exists(Path.Combine(ToolsPath, "车图下载器.exe")));
+            Assert.Equal("1.2.0.0", (string)JArray.Parse(File.ReadAllText(json)).Single()["targetVersion"]);
+            form.Invoke(new Action(form.Close));
+            Assert.True(ui.Join(10000));
+        }
+
+        [Fact]
+        public void PicturePullCollectsTheKeywordsImageLinks()
+        {
+            var pull = new PullPicTools("车图下载器", "{\"number\":10,\"keyword\":\"T恤\"}");
+            pull.doSomething();
+            Assert.Equal(20, pull.Imgs.Count);
+            Assert.All(pull.Imgs, url => Assert.StartsWith("https://img.alicdn.com/tfscom/", url));
+            Assert.Equal(20, pull.Imgs.Distinct().Count());
+        }
+
+        static bool Wait(Func<bool> done)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!done() && watch.ElapsedMilliseconds < 20000)
+            {
+                Thread.Sleep(100);
+            }
+            return done();
+        }
+    }
+}
