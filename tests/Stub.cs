@@ -43,3 +43,35 @@ namespace Tests
         }
     }
 }
+
+namespace Tests
+{
+    /// <summary>
+    /// One UI thread for every test that makes controls: Mono's WinForms posts async completions
+    /// to the thread that made the first control, so that thread must keep pumping messages.
+    /// </summary>
+    static class Ui
+    {
+        static readonly System.Lazy<System.Windows.Forms.Control> host = new System.Lazy<System.Windows.Forms.Control>(() =>
+        {
+            System.Windows.Forms.Control control = null;
+            var ready = new System.Threading.ManualResetEvent(false);
+            var thread = new System.Threading.Thread(() =>
+            {
+                control = new System.Windows.Forms.Control();
+                control.CreateControl();
+                ready.Set();
+                System.Windows.Forms.Application.Run();
+            }) { IsBackground = true };
+            thread.SetApartmentState(System.Threading.ApartmentState.STA);
+            thread.Start();
+            ready.WaitOne();
+            return control;
+        });
+
+        public static T Invoke<T>(System.Func<T> work)
+        {
+            return (T)host.Value.Invoke(work);
+        }
+    }
+}

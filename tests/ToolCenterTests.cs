@@ -48,24 +48,19 @@ namespace Tests
         public void DownloadedToolTurnsToOpenAndItsVersionIsKept()
         {
             Local(null);
-            MainForm form = null;
-            var ui = new Thread(() => { form = new MainForm(); Application.Run(form); });
-            ui.SetApartmentState(ApartmentState.STA);
-            ui.Start();
-            Func<ToolItem> item = () => form?.IsHandleCreated == true
-                ? (ToolItem)form.Invoke(new Func<ToolItem>(() => form.Controls[0].Controls.OfType<ToolItem>().FirstOrDefault(t => t.ToolType == 1))) : null;
+            var form = Ui.Invoke(() => { var f = new MainForm(); f.Show(); return f; });
+            Func<ToolItem> item = () => Ui.Invoke(() => form.Controls[0].Controls.OfType<ToolItem>().FirstOrDefault(t => t.ToolType == 1));
             Assert.True(Wait(() => item() != null));
             var tool = item();
             Assert.Equal(ToolItem.ToolState.DownLoad, tool.DownLoaded);
             var button = (Button)typeof(ToolItem).GetField("btn_download", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(tool);
-            form.Invoke(new Action(button.PerformClick));
+            Ui.Invoke(() => { button.PerformClick(); return 0; });
             string json = Path.Combine(ToolsPath, "tools.json");
             Assert.True(Wait(() => File.Exists(json)));
             Assert.Equal(ToolItem.ToolState.Open, tool.DownLoaded);
             Assert.True(File.Exists(Path.Combine(ToolsPath, "车图下载器.exe")));
             Assert.Equal("1.2.0.0", (string)JArray.Parse(File.ReadAllText(json)).Single()["targetVersion"]);
-            form.Invoke(new Action(form.Close));
-            Assert.True(ui.Join(10000));
+            Ui.Invoke(() => { form.Close(); return 0; });
         }
 
         [Fact]

@@ -23,6 +23,11 @@ namespace Tests
         [Fact]
         public void ButtonTurnsRedUnderTheMouseAndLeftClicksInsideItRaiseButtonClick()
         {
+            Ui.Invoke(() => { Check(); return 0; });
+        }
+
+        static void Check()
+        {
             // 300 wide, 40 high: the button is 30x20 at x 250, y 10.
             var row = new Row { Size = new Size(300, 40), ToolName = "车图下载器", Remark = "提供关键词主图下载功能" };
             int clicks = 0;
