@@ -17,10 +17,11 @@ fi
 data=("$@")
 [ ${#data[@]} -gt 0 ] || data=("$here/data")
 
-# The CA is made once and added to Mono's trust for this HOME; the host certificate names every
-# https host of the code and of the data.
+# The CA is made once, with a subject of its own so that Mono's store keeps it beside those of
+# other checkouts, and added to Mono's trust for this HOME; the host certificate names every https
+# host of the code and of the data.
 if [ ! -f "$state/ca.crt" ]; then
-  openssl req -x509 -newkey rsa:2048 -nodes -keyout "$state/ca.key" -out "$state/ca.crt" -days 3650 -subj "/CN=UploadVisitor stand-in CA" 2>/dev/null
+  openssl req -x509 -newkey rsa:2048 -nodes -keyout "$state/ca.key" -out "$state/ca.crt" -days 3650 -subj "/CN=UploadVisitor stand-in CA $(date +%s%N)" 2>/dev/null
 fi
 cert-sync --user "$state/ca.crt" >/dev/null
 hosts=$( (echo api.jd.com ai.m.taobao.com img.alicdn.com img10.360buyimg.com pc.toolvendor.example
