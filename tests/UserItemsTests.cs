@@ -9,12 +9,12 @@ namespace Tests
     {
         class Row : UserItems
         {
-            public void Click(MouseButtons button, int x, int y)
+            public void ClickAt(MouseButtons button, int x, int y)
             {
                 OnMouseClick(new MouseEventArgs(button, 1, x, y, 0));
             }
 
-            public void Move(int x, int y)
+            public void MoveTo(int x, int y)
             {
                 OnMouseMove(new MouseEventArgs(MouseButtons.None, 0, x, y, 0));
             }
@@ -32,16 +32,16 @@ namespace Tests
             var row = new Row { Size = new Size(300, 40), ToolName = "车图下载器", Remark = "提供关键词主图下载功能" };
             int clicks = 0;
             row.ButtonClick += (s, e) => clicks++;
-            row.Click(MouseButtons.Left, 265, 20);
-            row.Click(MouseButtons.Left, 100, 20);
-            row.Click(MouseButtons.Right, 265, 20);
+            row.ClickAt(MouseButtons.Left, 265, 20);
+            row.ClickAt(MouseButtons.Left, 100, 20);
+            row.ClickAt(MouseButtons.Right, 265, 20);
             Assert.Equal(1, clicks);
 
             using (var bmp = new Bitmap(300, 40))
             {
                 row.DrawToBitmap(bmp, new Rectangle(0, 0, 300, 40));
                 Assert.Equal(Color.Green.ToArgb(), bmp.GetPixel(265, 11).ToArgb());
-                row.Move(265, 20);
+                row.MoveTo(265, 20);
                 row.DrawToBitmap(bmp, new Rectangle(0, 0, 300, 40));
                 Assert.Equal(Color.Red.ToArgb(), bmp.GetPixel(265, 11).ToArgb());
             }

@@ -32,12 +32,6 @@ namespace EO.WebBrowser
 
     public class LoadCompletedEventArgs : EventArgs
     {
-        public LoadCompletedEventArgs(string url)
-        {
-            Url = url;
-        }
-
-        public string Url { get; private set; }
     }
 
     public class WebView : IDisposable
@@ -88,7 +82,7 @@ namespace EO.WebBrowser
                     {
                     }
                 }
-                LoadCompleted?.Invoke(this, new LoadCompletedEventArgs(url));
+                LoadCompleted?.Invoke(this, new LoadCompletedEventArgs());
             }
         }
 

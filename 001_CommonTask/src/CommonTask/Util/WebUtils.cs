@@ -16,7 +16,7 @@ namespace CommonTask.Util
         /// <summary>
         /// 请求超时(毫秒)
         /// </summary>
-        public int Timeout { get; set; } = 100000;
+        private const int Timeout = 100000;
 
         /// <summary>
         /// GET请求，返回响应文本
