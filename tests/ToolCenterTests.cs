@@ -45,7 +45,7 @@ namespace Tests
         }
 
         [Fact]
-        public void DownloadedToolTurnsToOpenAndItsVersionIsKept()
+        public void DownloadedToolTurnsToOpenKeepsItsVersionAndOpens()
         {
             Local(null);
             var form = Ui.Invoke(() => { var f = new MainForm(); f.Show(); return f; });
@@ -60,6 +60,14 @@ namespace Tests
             Assert.Equal(ToolItem.ToolState.Open, tool.DownLoaded);
             Assert.True(File.Exists(Path.Combine(ToolsPath, "车图下载器.exe")));
             Assert.Equal("1.2.0.0", (string)JArray.Parse(File.ReadAllText(json)).Single()["targetVersion"]);
+            Ui.Invoke(() => { button.PerformClick(); return 0; });
+            Func<Process> started = () => Process.GetProcesses().FirstOrDefault(p =>
+            {
+                try { return File.ReadAllText("/proc/" + p.Id + "/cmdline").Contains(Path.Combine(ToolsPath, "车图下载器.exe")); }
+                catch (IOException) { return false; }
+            });
+            Assert.True(Wait(() => started() != null));
+            started().Kill();
             Ui.Invoke(() => { form.Close(); return 0; });
         }
 
