@@ -19,9 +19,11 @@ dotnet build UploadVisitor.slnx -c Release -nologo -v q
 eval "$(stubs/start.sh stubs/data/shop.json tests/data)"
 trap 'stubs/start.sh stop' EXIT
 
-runner=~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe
+# The runner is copied beside the tests and runs them in its own AppDomain: under Mono unloading
+# a test AppDomain aborts the threads the program leaves running (task loop, UI thread) and can hang.
+runner=tests/bin/Release/net48/xunit.console.exe
 set +e
-xvfb-run -a mono "$runner" tests/bin/Release/net48/Tests.dll -noshadow | tee /tmp/uploadvisitor-tests.log
+xvfb-run -a mono "$runner" tests/bin/Release/net48/Tests.dll -noshadow -appdomains denied | tee /tmp/uploadvisitor-tests.log
 rc=${PIPESTATUS[0]}
 set -e
 # The plain closing line: passed and failed counts from the runner's summary.
