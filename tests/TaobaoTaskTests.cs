@@ -73,11 +73,16 @@ namespace Tests
         }
 
         [Fact]
-        public void FailedUploadPostsSuccessFalseWithTheMessage()
+        public void FailedUploadAndUnknownItemAreStillReported()
         {
             var result = Run(new { subTaskId = "tb-fail", url = "600001", originType = "TB", token = "" });
             Assert.Equal("false", (string)result["success"]);
             Assert.Contains("Invalid session", (string)result["msg"]);
+
+            var unknown = Run(new { subTaskId = "tb-unknown", url = "699999", originType = "TB", token = "s" });
+            Assert.Contains("FAIL_SYS_ITEM_NOT_EXIST", (string)unknown["wapData"]);
+            Assert.Equal("", (string)unknown["descData"]);
+            Assert.Equal("", (string)unknown["wirelessData"]);
         }
     }
 }

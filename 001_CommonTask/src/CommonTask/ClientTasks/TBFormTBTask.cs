@@ -278,8 +278,8 @@ namespace CommonTask.ClientTasks
             var posts = new Dictionary<string, string>();
             posts["success"] = "true";
             var sbu = new StringBuilder(wapData);
-            StringBuilder others = null;
-            StringBuilder packages = null;
+            StringBuilder others = new StringBuilder();
+            StringBuilder packages = new StringBuilder();
             try
             {
                 if (sd?.Success == true)
