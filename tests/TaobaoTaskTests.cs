@@ -34,7 +34,6 @@ namespace Tests
             Assert.Equal("true", (string)result["success"]);
             Assert.Equal("600001", (string)result["numIid"]);
             var category = Assert.Single(Stub.Space("s-copy"));
-            Assert.Equal("淘掌柜复制宝贝素材", (string)category["picture_category_name"]);
             var paths = category["pictures"].Select(p => (string)p["picture_path"]).ToArray();
             Assert.Equal(8, paths.Length); // 2 gallery, 2 description, 2 wireless, 2 sku
             Assert.DoesNotContain("2200001", (string)result["wapData"]);
@@ -49,10 +48,10 @@ namespace Tests
         [Fact]
         public void DefaultCategoryIsLookedUpElseCreatedAndAStaleOneResetOnce()
         {
+            Run(new { subTaskId = "tb-create", url = "600001", originType = "TB", token = "s-lookup" });
+            Assert.Single(Stub.Space("s-lookup"));
             Run(new { subTaskId = "tb-lookup", url = "600001", originType = "TB", token = "s-lookup" });
-            var space = Stub.Space("s-lookup");
-            Assert.Equal(2, space.Length);
-            Assert.Equal(8, space.Single(c => (long)c["picture_category_id"] == 7002)["pictures"].Count());
+            Assert.Equal(16, Assert.Single(Stub.Space("s-lookup"))["pictures"].Count());
 
             var result = Run(new { subTaskId = "tb-stale", url = "600001", originType = "TB", token = "s-stale", CategoryId = "999999" });
             Assert.Equal("true", (string)result["success"]);

@@ -34,8 +34,7 @@ namespace StubServer
 
         /// <summary>
         /// Reads a data file, or every *.json of a folder: tasks (queued per task host), items,
-        /// offers, images (host/path -> "WxH", or "WxH noise" for a large file), spaces (picture
-        /// categories per TOP session), tools.
+        /// offers, images (host/path -> "WxH", or "WxH noise" for a large file), tools.
         /// </summary>
         public void Load(string path)
         {
@@ -51,10 +50,6 @@ namespace StubServer
                 foreach (var p in (data["images"] as JObject)?.Properties() ?? Enumerable.Empty<JProperty>())
                 {
                     imageSizes[p.Name] = p.Value.ToString();
-                }
-                foreach (var p in (data["spaces"] as JObject)?.Properties() ?? Enumerable.Empty<JProperty>())
-                {
-                    spaces[p.Name] = p.Value.Children<JObject>().ToList();
                 }
                 LoadTools(data);
             }
@@ -294,19 +289,12 @@ namespace StubServer
         {
             lock (locker)
             {
-                List<JObject> seeded;
-                if (!spaces.TryGetValue(session ?? "", out seeded))
+                List<JObject> space;
+                if (!spaces.TryGetValue(session ?? "", out space))
                 {
-                    spaces[session ?? ""] = seeded = new List<JObject>();
+                    spaces[session ?? ""] = space = new List<JObject>();
                 }
-                foreach (var c in seeded.Where(c => c["pictures"] == null))
-                {
-                    c["picture_category_id"] = c["picture_category_id"] ?? c["id"];
-                    c["picture_category_name"] = c["picture_category_name"] ?? c["name"];
-                    c["parent_id"] = c["parent_id"] ?? 0;
-                    c["pictures"] = new JArray();
-                }
-                return seeded;
+                return space;
             }
         }
 
