@@ -67,12 +67,21 @@ namespace StubServer
         {
             lock (locker)
             {
-                if (!queues.ContainsKey(host))
-                {
-                    queues[host] = new List<JObject>();
-                }
-                queues[host].AddRange(tasks);
+                ListOf(queues, host).AddRange(tasks);
             }
+        }
+
+        /// <summary>
+        /// The key's list, made empty the first time; callers hold the lock.
+        /// </summary>
+        static List<JObject> ListOf(Dictionary<string, List<JObject>> lists, string key)
+        {
+            List<JObject> list;
+            if (!lists.TryGetValue(key, out list))
+            {
+                lists[key] = list = new List<JObject>();
+            }
+            return list;
         }
 
         public Response Handle(Request req)
@@ -110,8 +119,8 @@ namespace StubServer
                 switch (name)
                 {
                     case "getSubTask":
-                        List<JObject> queued;
-                        if (!queues.TryGetValue(req.Host, out queued) || queued.Count == 0)
+                        var queued = ListOf(queues, req.Host);
+                        if (queued.Count == 0)
                         {
                             return Response.Text("{\"success\":false}");
                         }
@@ -125,18 +134,14 @@ namespace StubServer
                         {
                             result[key] = req.Form[key];
                         }
-                        if (!results.ContainsKey(req.Host))
-                        {
-                            results[req.Host] = new List<JObject>();
-                        }
-                        results[req.Host].Add(result);
+                        ListOf(results, req.Host).Add(result);
                         Console.WriteLine("result {0}: {1}", req.Host, result.ToString(Formatting.None));
                         return Response.Text("{\"success\":true}");
                     case "addSubTask":
                         Queue(req.Host, JArray.Parse(Encoding.UTF8.GetString(req.Body)).Children<JObject>());
                         return Response.Text("{\"success\":true}");
                     case "results":
-                        return Response.Text(new JArray(results.ContainsKey(req.Host) ? results[req.Host] : new List<JObject>()).ToString());
+                        return Response.Text(new JArray(ListOf(results, req.Host)).ToString());
                 }
             }
             return Response.Text("{\"success\":false}", status: 404);
@@ -289,12 +294,7 @@ namespace StubServer
         {
             lock (locker)
             {
-                List<JObject> space;
-                if (!spaces.TryGetValue(session ?? "", out space))
-                {
-                    spaces[session ?? ""] = space = new List<JObject>();
-                }
-                return space;
+                return ListOf(spaces, session ?? "");
             }
         }
 
