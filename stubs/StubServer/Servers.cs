@@ -316,7 +316,7 @@ namespace StubServer
 
         /// <summary>
         /// JD: jingdong.imgzone.picture.upload stores the base64 image of 360buy_param_json (sent
-        /// URL-encoded inside the form) and answers its new picture_url as the last field.
+        /// URL-encoded inside the form) and answers its new picture_url, then its picture_id.
         /// </summary>
         Response JdRouter(Request req)
         {
@@ -343,7 +343,7 @@ namespace StubServer
             {
                 string path = string.Format("img10.360buyimg.com/imgzone/jfs/t1/{0}/{1}.jpg", ++counter, Md5(img).Substring(0, 16));
                 stored[path] = img;
-                return Response.Text(string.Format("{{\"jingdong_imgzone_picture_upload_responce\":{{\"code\":\"0\",\"picture_id\":\"{0}\",\"picture_url\":\"https://{1}\"}}}}", counter, path));
+                return Response.Text(string.Format("{{\"jingdong_imgzone_picture_upload_responce\":{{\"code\":\"0\",\"picture_url\":\"https://{1}\",\"picture_id\":\"{0}\"}}}}", counter, path));
             }
         }
 

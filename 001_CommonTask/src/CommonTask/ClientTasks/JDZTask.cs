@@ -137,9 +137,9 @@ namespace CommonTask.ClientTasks
                                 var re = uploadJdPic(task.token, base64Img, "");
                                 if (!string.IsNullOrEmpty(re))
                                 {
-                                    // The greedy group takes everything up to the last quote in
-                                    // the reply.
-                                    var snMatch = Regex.Match(re, "\"picture_url\":\"(.*)\"");
+                                    // The lazy group stops at the quote that closes the URL, so
+                                    // fields after it stay out.
+                                    var snMatch = Regex.Match(re, "\"picture_url\":\"(.*?)\"");
                                     if (snMatch.Success)
                                     {
                                         var newUrl = snMatch.Groups[1].Value;
@@ -196,7 +196,8 @@ namespace CommonTask.ClientTasks
             }
             catch (Exception e)
             {
-
+                Console.WriteLine("任务{0}失败", task.subTaskId);
+                Console.WriteLine(e);
             }
         }
         /// <summary>
@@ -273,9 +274,10 @@ namespace CommonTask.ClientTasks
                 posts["wapData"] = wapData;
                 FinishTask(posts);
             }
-            catch (Exception)
+            catch (Exception e)
             {
-
+                Console.WriteLine("任务{0}失败", task?.subTaskId);
+                Console.WriteLine(e);
             }
         }
     }
