@@ -128,8 +128,10 @@ namespace CommonTask.ClientTasks
                     var sd = data.getData(wapData, task.url);
                     doTzgTask(sd, wapData, task);
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
+                    Console.WriteLine("任务{0}失败", task?.subTaskId);
+                    Console.WriteLine(e);
                 }
             }
         }
@@ -153,7 +155,7 @@ namespace CommonTask.ClientTasks
                 {
                     if ((type) == "4")
                     {
-                        if (picImg.Width < 480 || picImg.Width > 1242 || picImg.Width > 1920)
+                        if (picImg.Width < 480 || picImg.Width > 1242 || picImg.Height > 1920)
                         {
                             Console.WriteLine("图片超标");
                         }
@@ -212,11 +214,13 @@ namespace CommonTask.ClientTasks
                     // after compression.
                     if ((type) == "4")
                     {
-                        var file = System.Drawing.Bitmap.FromFile(string.Format("{0}.jpg", filename));
-                        if (file.Width < 480 || file.Width > 1242 || file.Height > 1920)
+                        using (var file = System.Drawing.Bitmap.FromFile(string.Format("{0}.jpg", filename)))
                         {
-                            Console.WriteLine("删除");
-                            throw new TaskException("Image Error", "Image Error:" + file.Width + "*" + file.Height);
+                            if (file.Width < 480 || file.Width > 1242 || file.Height > 1920)
+                            {
+                                Console.WriteLine("删除");
+                                throw new TaskException("Image Error", "Image Error:" + file.Width + "*" + file.Height);
+                            }
                         }
                     }
                     // When no category is set, a name lookup is done first and the category is
