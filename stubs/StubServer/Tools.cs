@@ -1,6 +1,7 @@
-// Stand-in for the tool center (pc.toolvendor.example: the tool list, logos, downloads of the
-// stand-in tool) and for the keyword search page (ai.m.taobao.com/search.html), whose results are
-// the data's items with the keyword in their title, with images on img.alicdn.com/tfscom/.
+// Stand-in for the tool center (pc.toolvendor.example: the tool list and the downloads of the
+// stand-in tool, both over https only, and logos) and for the keyword search page
+// (ai.m.taobao.com/search.html), whose results are the data's items with the keyword in their
+// title, with images on img.alicdn.com/tfscom/.
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -34,13 +35,14 @@ namespace StubServer
 
         Response Other(Request req)
         {
-            if (req.Host == "pc.toolvendor.example" && req.Path == "/ToolCenter/getToolsVersion")
+            if (req.Host == "pc.toolvendor.example" && req.Scheme == "https" && req.Path == "/ToolCenter/getToolsVersion")
             {
                 return Response.Text(tools.ToString(Formatting.None));
             }
-            if (req.Host == "pc.toolvendor.example" && tools.Any(t => (string)t["url"] == req.Url && (bool?)t["link"] != true))
+            if (req.Host == "pc.toolvendor.example" && req.Scheme == "https" && tools.Any(t => Regex.Replace((string)t["url"], "^http:", "https:") == req.Url && (bool?)t["link"] != true))
             {
-                // The stand-in tool is built beside this server.
+                // A download listed with http is served at its https address. The stand-in tool is
+                // built beside this server.
                 return new Response { ContentType = "application/octet-stream", Body = File.ReadAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "StandInTool.exe")) };
             }
             if (req.Host == "ai.m.taobao.com" && req.Path == "/search.html")

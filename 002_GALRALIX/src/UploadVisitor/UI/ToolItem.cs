@@ -182,7 +182,8 @@ namespace UploadVisitor.UI
 
                 WebClient client = new WebClient();
                 client.DownloadFileCompleted += Client_DownloadFileCompleted;
-                client.DownloadFileAsync(new Uri(Url), saveTo, toolfile);
+                //工具只通过https下载
+                client.DownloadFileAsync(new UriBuilder(Url) { Scheme = Uri.UriSchemeHttps, Port = -1 }.Uri, saveTo, toolfile);
 
             }
         }
@@ -192,17 +193,27 @@ namespace UploadVisitor.UI
             if (e.Cancelled == false)
             {
                 ToolFile toolfile = e.UserState as ToolFile;
-                if (System.IO.File.Exists(toolfile.SavePath))
+                //下载出错时留下的文件不完整，不能替换工具
+                if (e.Error == null && System.IO.File.Exists(toolfile.SavePath))
                 {
                     string basePath =  Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "tools");
                     string filename =  this.ToolName + ".exe";
 
                     FileInfo fileInfo = new FileInfo(toolfile.SavePath);
-                    //删除目标文件
-                    if (File.Exists(Path.Combine(basePath, filename)))
-                        File.Delete(Path.Combine(basePath, filename));
-                    //拷贝目标文件
-                    fileInfo.CopyTo(Path.Combine(basePath, filename),true);
+                    try
+                    {
+                        //删除目标文件
+                        if (File.Exists(Path.Combine(basePath, filename)))
+                            File.Delete(Path.Combine(basePath, filename));
+                        //拷贝目标文件
+                        fileInfo.CopyTo(Path.Combine(basePath, filename),true);
+                    }
+                    catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+                    {
+                        //工具正在运行时文件被占用
+                        MessageBox.Show(string.Format("{0}更新失败：{1}", toolname, ex.Message));
+                        return;
+                    }
                     //文件拷贝完成后删除下载的文件
                     File.Delete(toolfile.SavePath);
                     DownLoaded = ToolState.Open;//本地下载或更新完成

@@ -48,7 +48,7 @@ namespace UploadVisitor.UI.dataprocessing
             try
             {
 
-                string url = "http://pc.toolvendor.example/ToolCenter/getToolsVersion";
+                string url = "https://pc.toolvendor.example/ToolCenter/getToolsVersion";
                 // An exception here or below skips initdata, leaving Dict as it was.
                 refreshdata = HttpUtils.HttpGetText(url);
                 if (!System.IO.Directory.Exists(toolsPath))
@@ -125,13 +125,13 @@ namespace UploadVisitor.UI.dataprocessing
                     // Only types present both locally and in Dict get a LocalStatus here.
                     if (dict.ContainsKey(tools[i].type))
                     {
-                        if (string.Compare(dict[tools[i].type].targetVersion, tools[i].targetVersion) <= 0)
+                        if (CompareVersion(dict[tools[i].type].targetVersion, tools[i].targetVersion) <= 0)
                         {
                             //服务器的版本不大于本地的版本就认为是没有更新
                             dict[tools[i].type].LocalStatus = ToolsStatusEnum.TOOLS_STATUS_NOTUPDATE;
                         }
                         //如果是本地的版本小于服务器的版本就更新
-                        else if (string.Compare(dict[tools[i].type].targetVersion, tools[i].targetVersion) > 0)
+                        else if (CompareVersion(dict[tools[i].type].targetVersion, tools[i].targetVersion) > 0)
                         {
                             dict[tools[i].type].LocalStatus = ToolsStatusEnum.TOOLS_STATUS_FORCEUPDATE;
                         }
@@ -139,6 +139,19 @@ namespace UploadVisitor.UI.dataprocessing
 
                 }
             }
+        }
+
+        /// <summary>
+        /// 版本号逐段按数字比较，1.10.0.0大于1.9.0.0；不是版本号时按字符串比较
+        /// </summary>
+        private static int CompareVersion(string server, string local)
+        {
+            Version s, l;
+            if (Version.TryParse(server, out s) && Version.TryParse(local, out l))
+            {
+                return s.CompareTo(l);
+            }
+            return string.Compare(server, local);
         }
     }
 }
