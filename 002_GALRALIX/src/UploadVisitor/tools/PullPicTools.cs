@@ -10,7 +10,7 @@ namespace UploadVisitor.tools
 {
     /// <summary>
     /// Loads a keyword search in a hidden web view and forwards captured image request URLs to the
-    /// _toolname window in batches of 20.
+    /// _toolname window in batches of 20, the rest in one last batch.
     /// </summary>
     class PullPicTools : ATools
     {
@@ -94,6 +94,11 @@ namespace UploadVisitor.tools
                 }
                 wv.Dispose();
                 wv.Close(true);
+                //不足20个的剩余链接也要发送
+                if (count % 20 != 0)
+                {
+                    sendmsg(count - count % 20, count);
+                }
             }
             catch { }
         }

@@ -236,13 +236,19 @@ namespace UploadVisitor.UI.sys
             // reach it.
             Rectangle rctBtn = getButtonRect();
             GraphicsPath path = GetButtonBorder(rctBtn, 4);
-            graph.FillPath(new SolidBrush(PathColor), path);
-            graph.DrawPath(new Pen(PathColor), path);
+            using (var brush = new SolidBrush(PathColor))
+                graph.FillPath(brush, path);
+            using (var pen = new Pen(PathColor))
+                graph.DrawPath(pen, path);
             // Reuses the same format for the button caption and size text; vertical centering and
             // ellipsis trimming still apply.
             format.Alignment = StringAlignment.Center;
             graph.DrawString(this.ButtonText, baseFont, b, rctBtn, format);
             graph.DrawString(this.Space, baseFont, b, getSpaceRect(), format);
+            // b is a system brush and stays; what was made for this paint is released.
+            path.Dispose();
+            nf.Dispose();
+            format.Dispose();
         }
 
 
