@@ -116,7 +116,7 @@ namespace CommonTask.ClientTasks
 
                     if (string.IsNullOrEmpty(wapData) || !wapData.StartsWith("mtopjsonp1"))
                     {
-                        System.Threading.Thread.Sleep(10000);
+                        Thread.Sleep(10000);
                         return;
                     }
 
@@ -153,7 +153,7 @@ namespace CommonTask.ClientTasks
             {
                 try
                 {
-                    if ((type) == "4")
+                    if (type == "4")
                     {
                         if (picImg.Width < 480 || picImg.Width > 1242 || picImg.Height > 1920)
                         {
@@ -190,12 +190,12 @@ namespace CommonTask.ClientTasks
                     // fits. If quality 30 is still too large, the image is dropped.
                     if (explen > 500000)
                     {
-                        var file = System.Drawing.Bitmap.FromFile(string.Format("{0}.jpg", filename));
-                        int sj = 100;
+                        var file = Bitmap.FromFile(string.Format("{0}.jpg", filename));
+                        int quality = 100;
                         byte[] newimgbyte = null;
-                        for (; sj >= 30; sj -= 10)
+                        for (; quality >= 30; quality -= 10)
                         {
-                            var imgdata = PictureUtils.CompressionImage(file, sj);
+                            var imgdata = PictureUtils.CompressionImage(file, quality);
                             if (imgdata.Length <= 500000)
                             {
                                 newimgbyte = imgdata;
@@ -203,8 +203,8 @@ namespace CommonTask.ClientTasks
                             }
                         }
                         file.Dispose();
-                        // Once the loop finishes, sj is 20, so no quality setting fit.
-                        if (sj < 30)
+                        // Once the loop finishes, quality is 20, so no quality setting fit.
+                        if (quality < 30)
                         {
                             throw new TaskException("Image Error", "Image too Large: " + explen);
                         }
@@ -212,9 +212,9 @@ namespace CommonTask.ClientTasks
                     }
                     // Wireless (type "4") images must be 480–1242 px wide and at most 1920 px high
                     // after compression.
-                    if ((type) == "4")
+                    if (type == "4")
                     {
-                        using (var file = System.Drawing.Bitmap.FromFile(string.Format("{0}.jpg", filename)))
+                        using (var file = Bitmap.FromFile(string.Format("{0}.jpg", filename)))
                         {
                             if (file.Width < 480 || file.Width > 1242 || file.Height > 1920)
                             {
@@ -236,18 +236,12 @@ namespace CommonTask.ClientTasks
                             task.CategoryId = createPath(defaultName, task.token).ToString();
                         }
                     }
-                    var g = uploadPicture(task, type, string.Format("{0}.jpg", filename), name);
-                    if (g == null)
-                    {
-                        return null;
-                    }
-                    return g;
+                    return uploadPicture(task, type, string.Format("{0}.jpg", filename), name);
                 }
                 catch (Exception e)
                 {
-                    if (e is TaskException)
+                    if (e is TaskException taskEx)
                     {
-                        var taskEx = e as TaskException;
                         // A stale category id is cleared once and the upload retried, so that the
                         // default category is looked up or created.
                         if ("isv.pictureServiceClient-service-error:CATEGORY_NOTEXIST".Equals(taskEx.ErrorCode) && canChangeCateId)
@@ -277,37 +271,37 @@ namespace CommonTask.ClientTasks
         /// </summary>
         private void doTzgTask(SourceData sd, string wapData, TzgTaskInfo task)
         {
-            SourceWare game = new SourceWare();
-            game.gally = new List<Gallery>();
+            SourceWare ware = new SourceWare();
+            ware.gally = new List<Gallery>();
             var posts = new Dictionary<string, string>();
             posts["success"] = "true";
-            var sbu = new StringBuilder(wapData);
-            StringBuilder others = new StringBuilder();
-            StringBuilder packages = new StringBuilder();
+            var wap = new StringBuilder(wapData);
+            StringBuilder desc = new StringBuilder();
+            StringBuilder wireless = new StringBuilder();
             try
             {
                 if (sd?.Success == true)
                 {
-                    others = new StringBuilder(sd.OtherMassage);
-                    packages = new StringBuilder(sd.WirelessMessage);
+                    desc = new StringBuilder(sd.OtherMassage);
+                    wireless = new StringBuilder(sd.WirelessMessage);
 
                     for (int i = 0; i < sd.TopGallery.Count; i++)
                     {
-                        var ss = sd.TopGallery[i].url;
-                        var g = Upload(task, ss, "1", task.needChange ? 1 : 0);
+                        var pic = sd.TopGallery[i].url;
+                        var g = Upload(task, pic, "1", task.needChange ? 1 : 0);
                         if (g != null)
                         {
-                            game.gally.Add(g);
+                            ware.gally.Add(g);
                             // For https images the first 6 characters are dropped, leaving the
                             // "//host/..." form that appears in the text. Images that failed are
                             // replaced with an empty string.
-                            sbu.Replace(sd.TopGallery[i].prefix == "https:" ? ss.Substring(6) : ss, g.url);
+                            wap.Replace(sd.TopGallery[i].prefix == "https:" ? pic.Substring(6) : pic, g.url);
                         }
                         else
                         {
-                            sbu.Replace(sd.TopGallery[i].prefix == "https:" ? ss.Substring(6) : ss, "");
+                            wap.Replace(sd.TopGallery[i].prefix == "https:" ? pic.Substring(6) : pic, "");
                         }
-                        Console.WriteLine(ss + "----------> " + g?.url);
+                        Console.WriteLine(pic + "----------> " + g?.url);
                     }
 
                     //判断是否是只复制无线端描述
@@ -315,18 +309,18 @@ namespace CommonTask.ClientTasks
                     {
                         for (int i = 0; i < sd.DetailGallery.Count; i++)
                         {
-                            var ss = sd.DetailGallery[i].url;
-                            var g = Upload(task, ss, "2", task.needChange ? 1 : 0);
+                            var pic = sd.DetailGallery[i].url;
+                            var g = Upload(task, pic, "2", task.needChange ? 1 : 0);
                             if (g != null)
                             {
-                                game.gally.Add(g);
-                                others.Replace(sd.DetailGallery[i].prefix == "https:" ? ss.Substring(6) : ss, g.url);
+                                ware.gally.Add(g);
+                                desc.Replace(sd.DetailGallery[i].prefix == "https:" ? pic.Substring(6) : pic, g.url);
                             }
                             else
                             {
-                                others.Replace(sd.DetailGallery[i].prefix == "https:" ? ss.Substring(6) : ss, "");
+                                desc.Replace(sd.DetailGallery[i].prefix == "https:" ? pic.Substring(6) : pic, "");
                             }
-                            Console.WriteLine(ss + "----------> " + g?.url);
+                            Console.WriteLine(pic + "----------> " + g?.url);
                         }
                     }
 
@@ -334,33 +328,33 @@ namespace CommonTask.ClientTasks
                     {
                         for (int i = 0; i < sd.DetailGallery_wx.Count; i++)
                         {
-                            var ss = sd.DetailGallery_wx[i].url;
-                            var g = Upload(task, ss, "4", task.needChange ? 1 : 0);
+                            var pic = sd.DetailGallery_wx[i].url;
+                            var g = Upload(task, pic, "4", task.needChange ? 1 : 0);
                             if (g != null)
                             {
-                                packages.Replace(sd.DetailGallery_wx[i].prefix == "https:" ? ss.Substring(6) : ss, g.url);
+                                wireless.Replace(sd.DetailGallery_wx[i].prefix == "https:" ? pic.Substring(6) : pic, g.url);
                             }
                             else
                             {
-                                packages.Replace(sd.DetailGallery_wx[i].prefix == "https:" ? ss.Substring(6) : ss, "");
+                                wireless.Replace(sd.DetailGallery_wx[i].prefix == "https:" ? pic.Substring(6) : pic, "");
                             }
-                            Console.WriteLine(ss + "----------> " + g?.url);
+                            Console.WriteLine(pic + "----------> " + g?.url);
                         }
                     }
 
                     for (int i = 0; i < sd.skuImage.Count; i++)
                     {
-                        var ss = sd.skuImage[i].original_url;
+                        var pic = sd.skuImage[i].original_url;
 
-                        var g = Upload(task, ss, "3", task.needChange ? 1 : 0);
+                        var g = Upload(task, pic, "3", task.needChange ? 1 : 0);
                         if (g != null)
                         {
-                            game.gally.Add(g);
-                            sbu.Replace(ss, g.url);
+                            ware.gally.Add(g);
+                            wap.Replace(pic, g.url);
                         }
                         else
                         {
-                            sbu.Replace(ss, "");
+                            wap.Replace(pic, "");
                         }
                     }
                 }
@@ -380,9 +374,9 @@ namespace CommonTask.ClientTasks
             string patternWx = "\"<img>.{0,50}?</img>\",?";
             posts["subId"] = task.subTaskId;
             posts["taskId"] = task.taskId;
-            posts["wapData"] = Regex.Replace(sbu.ToString(), patternWx, "");
-            posts["descData"] = Regex.Replace(others.ToString(), patternWx, "");
-            posts["wirelessData"] = Regex.Replace(packages.ToString(), patternWx, "");
+            posts["wapData"] = Regex.Replace(wap.ToString(), patternWx, "");
+            posts["descData"] = Regex.Replace(desc.ToString(), patternWx, "");
+            posts["wirelessData"] = Regex.Replace(wireless.ToString(), patternWx, "");
             posts["publisher"] = task.publisher;
             posts["numIid"] = task.url;
             if (!posts.ContainsKey("msg"))
@@ -394,32 +388,31 @@ namespace CommonTask.ClientTasks
 
         public Gallery uploadPicture(TzgTaskInfo task, string type, string filepath, string filename)
         {
-            var name = filename;
-            Gallery game = null;
+            Gallery gallery = null;
             var apikey = "YOUR_APP_KEY";
-            var sercret = "YOUR_APP_SECRET";
-            var client = new DefaultTopClient(apiurl, apikey, sercret, "json");
+            var secret = "YOUR_APP_SECRET";
+            var client = new DefaultTopClient(apiurl, apikey, secret, "json");
             var req = new PictureUploadRequest();
             // CategoryId must be numeric by now, or long.Parse throws.
             req.PictureCategoryId = long.Parse(task.CategoryId);
             req.Img = new FileItem(filepath);
             req.ImageInputTitle = filename;
-            req.Title = name;
+            req.Title = filename;
             req.ClientType = "client:computer";
             req.IsHttps = true;
-            var response2 = client.Execute(req, task.token);
-            if (!response2.IsError)
+            var response = client.Execute(req, task.token);
+            if (!response.IsError)
             {
-                game = new Gallery(response2.Picture.PicturePath);
-                game.type = type;
+                gallery = new Gallery(response.Picture.PicturePath);
+                gallery.type = type;
             }
             else
             {
                 // The sub error code is kept so that Upload can recognise CATEGORY_NOTEXIST.
-                throw new TaskException(response2.SubErrCode, response2.Body);
+                throw new TaskException(response.SubErrCode, response.Body);
             }
 
-            return game;
+            return gallery;
         }
 
         /// <summary>
@@ -432,19 +425,19 @@ namespace CommonTask.ClientTasks
             //设置应用级参数
 
             var apikey = "YOUR_APP_KEY";
-            var sercret = "YOUR_APP_SECRET";
-            var client = new DefaultTopClient(apiurl, apikey, sercret, "json");
+            var secret = "YOUR_APP_SECRET";
+            var client = new DefaultTopClient(apiurl, apikey, secret, "json");
             var req = new PictureCategoryGetRequest();
 
             //类目类型
             req.Type = "1";
             //父类目ID
             req.ParentId = -1L;
-            var response2 = client.Execute(req, sessionKey);
-            Console.WriteLine(response2.Body);
-            if (!response2.IsError)
+            var response = client.Execute(req, sessionKey);
+            Console.WriteLine(response.Body);
+            if (!response.IsError)
             {
-                var ps = response2.PictureCategories;
+                var ps = response.PictureCategories;
                 ps.ForEach(t =>
                 {
                     if (t.PictureCategoryName == name)
@@ -455,7 +448,7 @@ namespace CommonTask.ClientTasks
             }
             else
             {
-                Console.WriteLine(response2.ErrMsg);
+                Console.WriteLine(response.ErrMsg);
             }
             return cid;
         }
@@ -471,22 +464,22 @@ namespace CommonTask.ClientTasks
                 //设置应用级参数
 
                 var apikey = "YOUR_APP_KEY";
-                var sercret = "YOUR_APP_SECRET";
-                var client = new DefaultTopClient(apiurl, apikey, sercret, "json");
+                var secret = "YOUR_APP_SECRET";
+                var client = new DefaultTopClient(apiurl, apikey, secret, "json");
                 var req = new PictureCategoryAddRequest();
 
                 req.PictureCategoryName = name;
                 //父类目ID
                 req.ParentId = 0L;
-                var response2 = client.Execute(req, sessionKey);
-                Console.WriteLine(response2.Body);
-                if (!response2.IsError)
+                var response = client.Execute(req, sessionKey);
+                Console.WriteLine(response.Body);
+                if (!response.IsError)
                 {
-                    id = response2.PictureCategory.PictureCategoryId;
+                    id = response.PictureCategory.PictureCategoryId;
                 }
                 else
                 {
-                    Console.WriteLine(response2.ErrMsg);
+                    Console.WriteLine(response.ErrMsg);
                 }
             }
             catch (Exception e)
