@@ -123,7 +123,7 @@ namespace CommonTask.ClientTasks
                     // pool threads.
                     object lockObj = new object();
 
-                    int end = 0;
+                    int finished = 0;
                     foreach (var img in imageUrls)
                     {
                         // Each image is queued as its own work item. sema_upload limits how many
@@ -133,16 +133,16 @@ namespace CommonTask.ClientTasks
                             sema_upload.WaitOne();
                             try
                             {
-                                var base64Img = Util.PictureUtils.Image2Base64(Util.PictureUtils.copyImage(WebUtils.HttpGetImage(imgObj.ToString())));
-                                var re = uploadJdPic(task.token, base64Img, "");
-                                if (!string.IsNullOrEmpty(re))
+                                var base64Img = PictureUtils.Image2Base64(PictureUtils.copyImage(WebUtils.HttpGetImage(imgObj.ToString())));
+                                var reply = uploadJdPic(task.token, base64Img, "");
+                                if (!string.IsNullOrEmpty(reply))
                                 {
                                     // The lazy group stops at the quote that closes the URL, so
                                     // fields after it stay out.
-                                    var snMatch = Regex.Match(re, "\"picture_url\":\"(.*?)\"");
-                                    if (snMatch.Success)
+                                    var urlMatch = Regex.Match(reply, "\"picture_url\":\"(.*?)\"");
+                                    if (urlMatch.Success)
                                     {
-                                        var newUrl = snMatch.Groups[1].Value;
+                                        var newUrl = urlMatch.Groups[1].Value;
                                         lock (lockObj)
                                         {
                                             imgUrlMap.Add(imgObj.ToString(), newUrl);
@@ -159,7 +159,7 @@ namespace CommonTask.ClientTasks
                                 // That lets the wait loop below end.
                                 lock (lockObj)
                                 {
-                                    end++;
+                                    finished++;
                                 }
                                 sema_upload.Release();
                             }
@@ -168,7 +168,7 @@ namespace CommonTask.ClientTasks
 
                     // Polls once a second until every image is either mapped or has finished. The
                     // loop exits as soon as either condition is met.
-                    while (imgUrlMap.Count < imageUrls.Count && end < imageUrls.Count)
+                    while (imgUrlMap.Count < imageUrls.Count && finished < imageUrls.Count)
                     {
                         Thread.Sleep(1000);
                     }
@@ -190,7 +190,7 @@ namespace CommonTask.ClientTasks
                     // Small batches add a 5-second pause before the next task.
                     if (imgUrlMap.Count < 25)
                     {
-                        System.Threading.Thread.Sleep(5000);
+                        Thread.Sleep(5000);
                     }
                 }
             }
@@ -220,7 +220,7 @@ namespace CommonTask.ClientTasks
                 dict["access_token"] = token;
                 // Builds the JSON by string concatenation. picName goes in unescaped, so it must
                 // not contain quotes.
-                string param_json = "{\"image_data\":\"" + base64Pic + "\"" + ",\"picture_cate_id\":\"" + "" + "\"" + ",\"picture_name\":\"" + picName + "\"" + "}";
+                string param_json = "{\"image_data\":\"" + base64Pic + "\",\"picture_cate_id\":\"\",\"picture_name\":\"" + picName + "\"}";
                 // The whole JSON parameter is URL-encoded as UTF-8 before posting.
                 dict["360buy_param_json"] = HttpUtility.UrlEncode(param_json, Encoding.UTF8);
                 dict["timestamp"] = timestamp;
@@ -265,7 +265,7 @@ namespace CommonTask.ClientTasks
                 // After all attempts fail, waits another 10s and reports nothing.
                 if (string.IsNullOrEmpty(wapData) || !wapData.StartsWith("mtopjsonp1"))
                 {
-                    System.Threading.Thread.Sleep(10000);
+                    Thread.Sleep(10000);
                     return;
                 }
                 var posts = new Dictionary<string, string>();
