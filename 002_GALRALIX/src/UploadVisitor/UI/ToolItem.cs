@@ -25,7 +25,7 @@ namespace UploadVisitor.UI
         string remark = "工具";
         string _space = "0.00K";
         private int _tooltype;
-        private ToolState _downdloaded;
+        private ToolState _downloaded;
 
         private IContainer components = null;
         private Label lbe_icon;
@@ -52,7 +52,7 @@ namespace UploadVisitor.UI
                 }
             }
         }
-        [System.ComponentModel.Browsable(true)]
+        [Browsable(true)]
         public string ToolName
         {
             get { return toolname; }
@@ -63,7 +63,7 @@ namespace UploadVisitor.UI
                 Invalidate();
             }
         }
-        [System.ComponentModel.Browsable(true)]
+        [Browsable(true)]
         public string Remark
         {
             get { return remark; }
@@ -72,7 +72,7 @@ namespace UploadVisitor.UI
             }
         }
 
-        [System.ComponentModel.Browsable(true)]
+        [Browsable(true)]
         public string Space
         {
             get { return  _space; }
@@ -93,11 +93,11 @@ namespace UploadVisitor.UI
         {
             get
             {
-                return _downdloaded;
+                return _downloaded;
             }
             set
             {
-                _downdloaded = value;
+                _downloaded = value;
                 Action<ToolState> action = ts =>
                   {
                       switch (ts)
@@ -118,11 +118,11 @@ namespace UploadVisitor.UI
                   };
                 if (btn_download.InvokeRequired)
                 {
-                    btn_download.Invoke(action, _downdloaded);
+                    btn_download.Invoke(action, _downloaded);
                 }
                 else
                 {
-                    action?.Invoke(_downdloaded);
+                    action(_downloaded);
                 }
                 Invalidate();
             }
@@ -170,11 +170,11 @@ namespace UploadVisitor.UI
                 return;
             }
 
-            string toolsFolder = Path.Combine(basePath, "temp");
-            if (!Directory.Exists(toolsFolder))
-                Directory.CreateDirectory(toolsFolder);
+            string tempFolder = Path.Combine(basePath, "temp");
+            if (!Directory.Exists(tempFolder))
+                Directory.CreateDirectory(tempFolder);
 
-            string saveTo = Path.Combine(toolsFolder, filename);
+            string saveTo = Path.Combine(tempFolder, filename);
 
             if (!string.IsNullOrEmpty(Url))
             {
@@ -194,7 +194,7 @@ namespace UploadVisitor.UI
             {
                 ToolFile toolfile = e.UserState as ToolFile;
                 //下载出错时留下的文件不完整，不能替换工具
-                if (e.Error == null && System.IO.File.Exists(toolfile.SavePath))
+                if (e.Error == null && File.Exists(toolfile.SavePath))
                 {
                     string basePath =  Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "tools");
                     string filename =  this.ToolName + ".exe";
@@ -231,7 +231,7 @@ namespace UploadVisitor.UI
                 }
                 else
                 {
-                    System.Console.WriteLine("下载失败!!!");
+                    Console.WriteLine("下载失败!!!");
                 }
 
             }

@@ -85,16 +85,14 @@ namespace UploadVisitor.UI.dataprocessing
                 return;
             }
             Console.WriteLine(RefreshData);
-            string toolsPath = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "tools");
-            string jsonpath = System.IO.Path.Combine(toolsPath, "tools.json");
 
             try
             {
-                List<ToolsUpdateInfo> lmtoolsdownloadurl = JsonConvert.DeserializeObject<List<ToolsUpdateInfo>>(RefreshData);
+                List<ToolsUpdateInfo> updateInfos = JsonConvert.DeserializeObject<List<ToolsUpdateInfo>>(RefreshData);
 
-                if (lmtoolsdownloadurl?.Count > 0)
+                if (updateInfos?.Count > 0)
                 {
-                    foreach (ToolsUpdateInfo updateinfo in lmtoolsdownloadurl)
+                    foreach (ToolsUpdateInfo updateinfo in updateInfos)
                     {
                         // Entries with status 0 are left out. A later entry with the same type
                         // replaces an earlier one.
@@ -105,8 +103,7 @@ namespace UploadVisitor.UI.dataprocessing
                             {
                                 // Icons download one by one on this thread. Any failure stops the
                                 // remaining entries but keeps those already added.
-                                System.Drawing.Image img = HttpUtils.HttpGetImage(updateinfo.logo);
-                                updateinfo.toolIcon = img;
+                                updateinfo.toolIcon = HttpUtils.HttpGetImage(updateinfo.logo);
                             }
                         }
                     }
