@@ -89,7 +89,7 @@ namespace Tests
         public void PicturePullCollectsTheKeywordsImageLinks()
         {
             var pull = new PullPicTools("车图下载器", "{\"number\":10,\"keyword\":\"T恤\"}");
-            pull.doSomething();
+            pull.handleRequest();
             Assert.Equal(20, pull.Imgs.Count);
             Assert.All(pull.Imgs, url => Assert.StartsWith("https://img.alicdn.com/tfscom/", url));
             Assert.Equal(20, pull.Imgs.Distinct().Count());

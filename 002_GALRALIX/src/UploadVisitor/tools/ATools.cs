@@ -8,7 +8,7 @@ namespace UploadVisitor.tools
 {
     public abstract class ATools
     {
-        public abstract void doSomething();
+        public abstract void handleRequest();
 
         /// <summary>
         /// Sends str as WM_COPYDATA to the top-level window titled destWindow, encoded in the
@@ -23,24 +23,24 @@ namespace UploadVisitor.tools
             }
             try
             {
-                int window = Win32.Win32Api.FindWindow(null, destWindow);
+                int window = Win32Api.FindWindow(null, destWindow);
                 if (window == 0)
                 {
                     return false;
                 }
 
-                byte[] test = Encoding.Default.GetBytes(str);
+                byte[] bytes = Encoding.Default.GetBytes(str);
                 COPYDATASTRUCT d;
 
                 d.dwData = (IntPtr)flag;
-                d.cbData = test.Length;
+                d.cbData = bytes.Length;
                 // The buffer only needs to live through SendMessage, which blocks until the
                 // receiver returns.
-                d.lpData = Marshal.AllocHGlobal(test.Length);
+                d.lpData = Marshal.AllocHGlobal(bytes.Length);
                 try
                 {
-                    Marshal.Copy(test, 0, d.lpData, test.Length);
-                    Win32.Win32Api.SendMessage(window, Win32.Win32Api.WM_COPYDATA, 0, ref d);
+                    Marshal.Copy(bytes, 0, d.lpData, bytes.Length);
+                    Win32Api.SendMessage(window, Win32Api.WM_COPYDATA, 0, ref d);
                 }
                 finally
                 {

@@ -46,7 +46,7 @@ namespace UploadVisitor.tools
             _msg = msg;
         }
 
-        public override void doSomething()
+        public override void handleRequest()
         {
             try
             {
