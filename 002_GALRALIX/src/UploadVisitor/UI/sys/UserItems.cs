@@ -220,16 +220,16 @@ namespace UploadVisitor.UI.sys
             }
             Font baseFont = this.Font;
             // The tool name is drawn bold and two points larger than the control font.
-            Font nf = new Font(baseFont.FontFamily, baseFont.Size + 2, FontStyle.Bold);
-            SizeF tn = graph.MeasureString(ToolName, nf);
-            SizeF rg = graph.MeasureString(Remark, baseFont);
+            Font nameFont = new Font(baseFont.FontFamily, baseFont.Size + 2, FontStyle.Bold);
+            SizeF nameSize = graph.MeasureString(ToolName, nameFont);
+            SizeF remarkSize = graph.MeasureString(Remark, baseFont);
             // The text column starts 15 pixels right of the icon. The remark sits directly under
             // the name, overlapping it by a quarter of the remark's text height. Each box is half
             // the client height tall and one pixel wider than the measured text, so trimming keeps
             // the last character.
-            RectangleF rectName = new RectangleF(this.ClientRectangle.X + this.ClientRectangle.Height+15, this.ClientRectangle.Y + tn.Height/4, tn.Width+1, this.ClientRectangle.Height / 2);
-            RectangleF rectRemark = new RectangleF(this.ClientRectangle.X + this.ClientRectangle.Height+15, rectName.Y+rectName.Height-rg.Height/4, rg.Width+1, this.ClientRectangle.Height / 2);
-            graph.DrawString(this.ToolName, nf, b, rectName, format);
+            RectangleF rectName = new RectangleF(this.ClientRectangle.X + this.ClientRectangle.Height+15, this.ClientRectangle.Y + nameSize.Height/4, nameSize.Width+1, this.ClientRectangle.Height / 2);
+            RectangleF rectRemark = new RectangleF(this.ClientRectangle.X + this.ClientRectangle.Height+15, rectName.Y+rectName.Height-remarkSize.Height/4, remarkSize.Width+1, this.ClientRectangle.Height / 2);
+            graph.DrawString(this.ToolName, nameFont, b, rectName, format);
             graph.DrawString(this.Remark, baseFont, b, rectRemark, format);
             
             // The button is drawn after the texts, so it covers any name or remark long enough to
@@ -247,7 +247,7 @@ namespace UploadVisitor.UI.sys
             graph.DrawString(this.Space, baseFont, b, getSpaceRect(), format);
             // b is a system brush and stays; what was made for this paint is released.
             path.Dispose();
-            nf.Dispose();
+            nameFont.Dispose();
             format.Dispose();
         }
 
