@@ -25,14 +25,11 @@ namespace GALRALIX.Mapping
             string _name = "";
             foreach (object o in info.GetCustomAttributes(false))
             {
-                if (o is ColumnAttribute)
+                ColumnAttribute c = o as ColumnAttribute;
+                if (c != null && !c.ReadOnly && !c.Ignore)
                 {
-                    ColumnAttribute c = o as ColumnAttribute;
-                    if (c != null && !(c.ReadOnly == true) && !(c.Ignore == true))
-                    {
-                        _name = c.Name;
-                        break;
-                    }
+                    _name = c.Name;
+                    break;
                 }
             }
             return _name;
@@ -52,41 +49,41 @@ namespace GALRALIX.Mapping
                 PropertyInfo[] properties = typeof(T).GetProperties();
                 if (properties == null || properties.Length == 0)
                     return false;
-                StringBuilder strSql1 = new StringBuilder();
-                StringBuilder strSql2 = new StringBuilder();
+                StringBuilder columns = new StringBuilder();
+                StringBuilder values = new StringBuilder();
                 foreach (PropertyInfo info in properties)
                 {
                     string name = getColumnName(info);
                     if (!string.IsNullOrEmpty(name))
                     {
-                        if (strSql1.Length > 0)
+                        if (columns.Length > 0)
                         {
-                            strSql1.Append(",");
+                            columns.Append(",");
                         }
-                        if (strSql2.Length > 0)
+                        if (values.Length > 0)
                         {
-                            strSql2.Append(",");
+                            values.Append(",");
                         }
-                        strSql1.Append(name);
+                        columns.Append(name);
                         // Null becomes SQL NULL; every other value is quoted as text, numbers
                         // included, and SQLite column affinity turns numeric text back into
                         // numbers.
                         if (info.GetValue(t, null) != null)
                         {
-                            strSql2.Append("'" + getString(info.GetValue(t, null)).ToString() + "'");
+                            values.Append("'" + getString(info.GetValue(t, null)) + "'");
                         }
                         else
                         {
-                            strSql2.Append("null");
+                            values.Append("null");
                         }
                     }
                 }
                 sql_all.Append("insert into ");
                 sql_all.Append(typeof(T).Name);
                 sql_all.Append(" (");
-                sql_all.Append(strSql1.ToString());
+                sql_all.Append(columns.ToString());
                 sql_all.Append(") values (");
-                sql_all.Append(strSql2.ToString());
+                sql_all.Append(values.ToString());
                 sql_all.Append(");");
             }
             return SQLiteHandle.Instance.executeNonQuery(sql_all.ToString());
@@ -131,38 +128,38 @@ namespace GALRALIX.Mapping
             PropertyInfo[] properties = typeof(T).GetProperties();
             if (properties == null || properties.Length == 0)
                 return false;
-            StringBuilder strSql1 = new StringBuilder();
-            StringBuilder strSql2 = new StringBuilder();
+            StringBuilder columns = new StringBuilder();
+            StringBuilder values = new StringBuilder();
             foreach (PropertyInfo info in properties)
             {
                 string name = getColumnName(info);
                 if (!string.IsNullOrEmpty(name))
                 {
-                    if (strSql1.Length > 0)
+                    if (columns.Length > 0)
                     {
-                        strSql1.Append(",");
+                        columns.Append(",");
                     }
-                    if (strSql2.Length > 0)
+                    if (values.Length > 0)
                     {
-                        strSql2.Append(",");
+                        values.Append(",");
                     }
-                    strSql1.Append(name);
+                    columns.Append(name);
                     if (info.GetValue(item, null) != null)
                     {
-                        strSql2.Append("'" + getString(info.GetValue(item, null)).ToString() + "'");
+                        values.Append("'" + getString(info.GetValue(item, null)) + "'");
                     }
                     else
                     {
-                        strSql2.Append("null");
+                        values.Append("null");
                     }
                 }
             }
             sql.Append("insert into ");
             sql.Append(typeof(T).Name);
             sql.Append(" (");
-            sql.Append(strSql1.ToString());
+            sql.Append(columns.ToString());
             sql.Append(") values (");
-            sql.Append(strSql2.ToString());
+            sql.Append(values.ToString());
             sql.Append(");");
             return SQLiteHandle.Instance.executeNonQuery(sql.ToString());
         }
@@ -183,17 +180,15 @@ namespace GALRALIX.Mapping
                 T item = new T();
                 foreach (DataColumn c in dt.Columns)
                 {
-                    PropertyInfo info = null;
-                    BindingFlags bindingFlags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.IgnoreCase;
                     // Columns with no matching public property are skipped; matching ignores case,
                     // so VISITTIME fills a property named VisitTime.
-                    info = t.GetProperty(c.ColumnName, bindingFlags);
+                    PropertyInfo info = t.GetProperty(c.ColumnName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.IgnoreCase);
                     if (info != null && dr[c.ColumnName] != null)
                     {
                         object obj = dr[c.ColumnName];
                         // Values are assigned without conversion, so property types must match
                         // what the provider returns, such as long for INTEGER columns.
-                        if (obj.GetType().Name == "DBNull")
+                        if (obj is DBNull)
                             obj = null;
                         info.SetValue(item, obj, null);
                     }
@@ -210,20 +205,17 @@ namespace GALRALIX.Mapping
         {
             List<T> list = new List<T>();
             Type t = typeof(T);
-            string tablename = t.Name;
             DataTable dt = SQLiteHandle.Instance.executeQuery(sql);
             foreach (DataRow dr in dt.Rows)
             {
                 T item = new T();
                 foreach (DataColumn c in dt.Columns)
                 {
-                    PropertyInfo info = null;
-                    BindingFlags bindingFlags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.IgnoreCase;
-                    info = t.GetProperty(c.ColumnName, bindingFlags);
+                    PropertyInfo info = t.GetProperty(c.ColumnName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.IgnoreCase);
                     if (info != null && dr[c.ColumnName] != null)
                     {
                         object obj = dr[c.ColumnName];
-                        if (obj.GetType().Name == "DBNull")
+                        if (obj is DBNull)
                             obj = null;
                         info.SetValue(item, obj, null);
                     }
